@@ -59,7 +59,7 @@ public class Program
                      .Information()
                      .MinimumLevel
                      .Override("Microsoft.AspNetCore",
-                               Serilog.Events.LogEventLevel.Warning)
+                               global::Serilog.Events.LogEventLevel.Warning)
                      .Enrich
                      .FromLogContext()
                      .WriteTo

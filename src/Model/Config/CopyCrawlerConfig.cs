@@ -1,0 +1,8 @@
+namespace Valrelio.ScheduledTaskSystem.Model.Config;
+
+/// <summary>
+///     复制爬虫配置
+/// </summary>
+public class CopyCrawlerConfig
+{
+}
