@@ -72,6 +72,11 @@ public class ScheduledTaskController : ApiBaseController
                                                                         .CronExpression,
                                                                      data);
 
+            if (isSuccess == false)
+            {
+                return BadRequest("无法添加或更新该周期性任务！");
+            }
+
             return NoContent();
         }
         catch (Exception)
