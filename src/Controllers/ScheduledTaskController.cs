@@ -31,7 +31,7 @@ public class ScheduledTaskController : ApiBaseController
                                    IHttpContextAccessor httpContextAccessor,
                                    IScheduleJobService scheduleJobService,
                                    IUpdateCustomProductService
-                                       customProductService,
+                                       updateCustomProductService,
                                    ISchedulerService schedulerService,
                                    ICommonService commonService,
                                    ITaskJobService taskJobService)
@@ -39,7 +39,7 @@ public class ScheduledTaskController : ApiBaseController
         _logger                   = logger;
         _httpContextAccessor      = httpContextAccessor;
         _scheduleJobService       = scheduleJobService;
-        _updateCustomProductService  = customProductService;
+        _updateCustomProductService = updateCustomProductService;
         _schedulerService         = schedulerService;
         _commonService            = commonService;
         _taskJobService           = taskJobService;
